@@ -52,15 +52,15 @@ namespace CloseEnduranceGamingProcess
             {
                 LogToFileAndETW($"CloseEnduranceGamingProcess : attempting to kill {p.Id}");
                 // Kill is not awaited; a process that exits between enumeration and this call
-                // makes Kill throw, which ends the run before the alternate variant is handled.
-                p.Kill();
+                // is already closed, so the exception Kill throws for it is caught and the loop goes on.
+                try { p.Kill(); } catch (InvalidOperationException) { }
             }
             // Process names omit ".exe"; the alternate variant needs its own lookup.
             localByName = Process.GetProcessesByName("EnduranceGamingProcess-UR");
             foreach (Process p in localByName)
             {
                 LogToFileAndETW($"CloseEnduranceGamingProcess : attempting to kill {p.Id}");
-                p.Kill();
+                try { p.Kill(); } catch (InvalidOperationException) { }
             }
             LogToFileAndETW($"CloseEnduranceGamingProcess : EXIT");
         }
