@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Diagnostics.Eventing;
+using System.ComponentModel;
 
 namespace CloseEnduranceGamingProcess
 {
@@ -52,15 +53,15 @@ namespace CloseEnduranceGamingProcess
             {
                 LogToFileAndETW($"CloseEnduranceGamingProcess : attempting to kill {p.Id}");
                 // Kill is not awaited; a process that exits between enumeration and this call
-                // is already closed, so the exception Kill throws for it is caught and the loop goes on.
-                try { p.Kill(); } catch (InvalidOperationException) { }
+                // or one that cannot be accessed makes Kill throw; that is caught and the loop goes on.
+                try { p.Kill(); } catch (InvalidOperationException) { } catch (Win32Exception) { }
             }
             // Process names omit ".exe"; the alternate variant needs its own lookup.
             localByName = Process.GetProcessesByName("EnduranceGamingProcess-UR");
             foreach (Process p in localByName)
             {
                 LogToFileAndETW($"CloseEnduranceGamingProcess : attempting to kill {p.Id}");
-                try { p.Kill(); } catch (InvalidOperationException) { }
+                try { p.Kill(); } catch (InvalidOperationException) { } catch (Win32Exception) { }
             }
             LogToFileAndETW($"CloseEnduranceGamingProcess : EXIT");
         }
