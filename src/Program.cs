@@ -25,7 +25,7 @@ namespace CloseEnduranceGamingProcess
 
             if(ETW != null)
             {
-                ETW.WriteMessageEvent(msg.ToString(), 0, 0);
+                ETW.WriteMessageEvent(msg, 0, 0);
             }
         }
 
